@@ -1,0 +1,30 @@
+// The one short table of what the game's scripts rely on from their scenes (which are not written)
+// without looking it up by path.
+namespace Godot
+{
+    internal static class SceneFacts
+    {
+        internal static void Apply(Node root)
+        {
+            switch (root.GetType().Name)
+            {
+                case "Asteroid":
+                    root.AddToGroup("asteroid");
+                    break;
+                case "LevelsStatusBar":
+                    // Five slots, one a level of the group of five.
+                    var slots = root.GetNode("CContainer/HBox");
+                    for (var i = 1; i <= 5; i++)
+                        slots.AddChild(new CenterContainer { Name = $"Level{i}" });
+                    break;
+            }
+        }
+
+        internal static void Parameter(AnimationTree tree, string parameter, object value)
+        {
+            // Boss1's attack animation calls its SpawnAsteroid.
+            if (parameter == "parameters/boss_attack/active" && value is true && tree.GetParent()?.GetType().Name == "Boss1")
+                tree.GetParent().Call("SpawnAsteroid");
+        }
+    }
+}
