@@ -29,6 +29,8 @@ public class GameSettings : TalreTra.Utils.GameSettings
     public override void _Ready()
     {
         ProjectSettings.LoadResourcePack("res://game.pck");
+        TalreTra.Utils.GameSettings.VerificationKey = VerificationKey;
+        TalreTra.Utils.GameSettings.PurchaseCode = PurchaseCode;
         base._Ready();
     }
 }

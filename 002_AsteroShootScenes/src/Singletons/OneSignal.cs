@@ -13,7 +13,7 @@ namespace AsteroShoot.Scenes.Singletons
         {
             // The API node becomes a child of this singleton and is configured and initialised
             // once at startup.
-            this.OneSignalAPI = GameSettings.OneSignalClassAPI.New();
+            this.OneSignalAPI = (Node) GameSettings.OneSignalClassAPI.New();
             this.AddChild(this.OneSignalAPI);
             this.OneSignalAPI.Set("app_key", "YOUR_ONESIGNAL_APP_ID");
             this.OneSignalAPI.Call("initialize");

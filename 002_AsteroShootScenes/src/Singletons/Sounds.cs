@@ -1,4 +1,3 @@
-using AsteroShoot.Scenes.World.Game;
 using Godot;
 
 namespace AsteroShoot.Scenes.Singletons

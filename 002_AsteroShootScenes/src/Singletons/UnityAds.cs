@@ -28,7 +28,7 @@ namespace AsteroShoot.Scenes.Singletons
         {
             this.AdsBetweenTimer = new GodotTimer(20000, this);
             this.GetNode("/root/Globals").Connect("ConsentResult", this, nameof(this.OnConsent));
-            UnityApi = GameSettings.UnityClassAPI.New();
+            UnityApi = (Node) GameSettings.UnityClassAPI.New();
             UnityApi.Connect("rewarded", this, nameof(this.OnReward));
             UnityApi.Connect("interstitial_closed", this, nameof(this.OnInterstitialClosed));
             this.SetIds();

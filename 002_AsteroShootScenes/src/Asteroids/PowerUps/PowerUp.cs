@@ -1,4 +1,3 @@
-using B4D.DotNet.Component.Animations;
 using Godot;
 namespace AsteroShoot.Scenes.Asteroids.PowerUps;
 

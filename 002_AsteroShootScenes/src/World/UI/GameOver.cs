@@ -189,12 +189,11 @@ namespace AsteroShoot.Scenes.World.UI
         }
 
         /// <summary>
-        /// Money changes are ignored. Any other score type refreshes the labels and the buy
-        /// buttons.
+        /// Main score changes are ignored. Coin changes refresh the labels and the buy buttons.
         /// </summary>
         private void OnScoresChanged(ScoresTypes type, int value)
         {
-            if (type == ScoresTypes.Money)
+            if (type == ScoresTypes.Score)
                 return;
             Labels();
             CheckBuyAvailability();

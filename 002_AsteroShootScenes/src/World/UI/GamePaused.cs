@@ -180,11 +180,11 @@ namespace AsteroShoot.Scenes.World.UI
         }
 
         /// <summary>
-        /// Money changes are ignored. Other types refresh the labels and buy buttons.
+        /// Main score changes are ignored. Coin changes refresh the labels and buy buttons.
         /// </summary>
         private void OnScoresChanged(ScoresTypes type, int value)
         {
-            if (type == ScoresTypes.Money)
+            if (type == ScoresTypes.Score)
                 return;
             Labels();
             CheckBuyAvailability();

@@ -180,7 +180,7 @@ namespace AsteroShoot.Scenes.World.UI
 		/// </summary>
 		private void OnScoresChanged(ScoresTypes type, int value)
 		{
-			if (type == ScoresTypes.Main)
+			if (type == ScoresTypes.Score)
 				return;
 
 			Labels();

@@ -76,10 +76,10 @@ namespace AsteroShoot.Scenes.World.Utils
                     Globals.SaveSettings();
                     Globals.SavePlayerScores(Globals.PlayerHighScore, Globals.PlayerCoinsScore, Globals.PlayerLevel);
                     
-                    // Depends on the target sitting exactly four levels below the node that owns
-                    // the "Animation" player.
-                    var anime = (AnimationPlayer) Target.GetParent().GetParent().GetParent().GetParent().Get("Animation");
-                    anime.Play("upgrade_panel_disappear");
+                    // The screen that owns the "Animation" player sits four levels above the
+                    // target; Home's settings panel has none there, and is hidden by Home itself.
+                    var anime = Target.GetParent().GetParent().GetParent().GetParent().Get("Animation") as AnimationPlayer;
+                    anime?.Play("upgrade_panel_disappear");
                     break;
                 case "retry":
                     Globals.SaveSettings();

@@ -52,7 +52,7 @@ namespace AsteroShoot.Scenes.World.UI.Levels
                 AutoReset = true
             };
 
-            this.Timer.Elapsed += () => { squeezeAnimation.Squeeze(this.Open); };
+            this.Timer.Elapsed += () => { squeezeAnimation.Squeeze(this.Open, 0.2f); };
 
             this.Timer.Start();
         }
