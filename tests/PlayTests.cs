@@ -68,7 +68,9 @@ namespace AsteroShoot.Tests
         {
             using var run = new Run(Run.Saves(power: 2, coinsDrop: 3));
             run.Play().Shoot(run.Asteroid());
-            run.Input("wait 0.05", $"touch {run.All<Coin>().Single().GetPath()} {Ship}");
+            run.Input("wait 0.05", "tree /root/Game");
+            Assert.True(run.All<Coin>().Length == 1, run.Output + run.Errors);
+            run.Input($"touch {run.All<Coin>().Single().GetPath()} {Ship}");
 
             var value = Globals.PlayerLevelCoinsScore;
             Assert.InRange(value, 1, 16);

@@ -17,6 +17,10 @@ namespace Godot
                     for (var i = 1; i <= 5; i++)
                         slots.AddChild(new CenterContainer { Name = $"Level{i}" });
                     break;
+                case "LevelCompleted":
+                    // Its player starts the screen's chain of animations on its own.
+                    root.GetNode<AnimationPlayer>("AnimationPlayer").Play("level_completed_fadein_anim");
+                    break;
             }
         }
 
