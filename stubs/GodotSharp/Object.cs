@@ -164,9 +164,9 @@ namespace Godot
             }
 
             var parameters = match.GetParameters();
-            var converted = args.Select((arg, i) => Variant(arg, parameters[i].ParameterType)).ToArray();
             object result = null;
-            SceneTree.Guard(() => result = match.Invoke(match.IsStatic ? null : this, converted));
+            SceneTree.Guard(() => result = match.Invoke(match.IsStatic ? null : this,
+                args.Select((arg, i) => Variant(arg, parameters[i].ParameterType)).ToArray()));
             return result;
         }
 
