@@ -116,7 +116,7 @@ namespace AsteroShoot.Tests
             run.Input("wait 0.5");
             Assert.NotEqual(from, boss.Position);
             run.Input("wait 2.6");
-            Assert.Single(run.All<Asteroid>("/root/Game").Where(a => a.GetParent() == run.Node<Node>("/root/Game")));
+            Assert.Single(run.All<Asteroid>(), a => a.GetParent() == run.Node<Node>("/root/Game"));
             Assert.Empty(run.All<Asteroid>("/root/Game/AsteroidSpawn"));
 
             run.Shoot(boss);

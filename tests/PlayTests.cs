@@ -68,8 +68,7 @@ namespace AsteroShoot.Tests
         {
             using var run = new Run(Run.Saves(power: 2, coinsDrop: 3));
             run.Play().Shoot(run.Asteroid());
-            run.Input("wait 0.05", "tree /root/Game");
-            Assert.True(run.All<Coin>().Length == 1, run.Output + run.Errors);
+            run.Input("wait 0.05");
             run.Input($"touch {run.All<Coin>().Single().GetPath()} {Ship}");
 
             var value = Globals.PlayerLevelCoinsScore;

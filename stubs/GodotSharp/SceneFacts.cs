@@ -1,5 +1,5 @@
-// The one short table of what the game's scripts rely on from their scenes (which are not written)
-// without looking it up by path.
+// Part of the Godot stand-in: scenes are not written, and this one short table holds what the
+// game's scripts rely on from their scenes without looking it up by path.
 namespace Godot
 {
     internal static class SceneFacts
