@@ -62,6 +62,7 @@ namespace AsteroShoot.Tests
             using var run = new Run(Run.Saves(power: 20));
             run.Play();
             CompleteLevel(run);
+            Assert.Equal("430", run.Node<Label>("/root/Game/ScoresPanel/Panel/MoneyScoreHolder/CoinsScoreNumber").Text);
             Assert.Equal("+ 30", run.Node<Label>(Screen + "MoneyIcon/Value").Text);
             run.Input("wait 2.6");
             Assert.Equal("+ 0", run.Node<Label>(Screen + "MoneyIcon/Value").Text);

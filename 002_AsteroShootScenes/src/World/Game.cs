@@ -1,6 +1,7 @@
 using AsteroShoot.Scenes.Bosses;
 using AsteroShoot.Scenes.Singletons;
 using AsteroShoot.Scenes.World.UI.Levels;
+using AsteroShoot.Scenes.World.Utils;
 using Godot;
 
 namespace AsteroShoot.Scenes.World
@@ -82,6 +83,7 @@ namespace AsteroShoot.Scenes.World
             // earnings.
             Globals.PlayerLevelBonusCoins = Globals.ScoreValue * Globals.PlayerLevel;
             Globals.PlayerCoinsScore += Globals.PlayerLevelBonusCoins;
+            GetNode("/root/Globals").EmitSignal(nameof(Globals.ScoreChanged), ScoresTypes.Coin, Globals.PlayerLevelBonusCoins);
             IsLevelEnding = true;
         }
 
