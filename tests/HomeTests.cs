@@ -56,10 +56,10 @@ namespace AsteroShoot.Tests
             using var run = new Run(Run.Saves());
             var music = (AudioStreamPlayer) run.Node<Node>("/root/Sounds").Get("BackgroundMusic");
             const string panelMusic = "/root/Game/ScoresPanel/PauseFull/PauseColor/CC/VBC/Sound/Music";
-            run.Consent().Input("toggle " + panelMusic, "wait 1.1");
+            run.Consent().Input("back", "toggle " + panelMusic, "back", "wait 1.1");
             Assert.Equal((-80, false), (music.VolumeDb, Globals.Music));
 
-            run.Input("toggle " + panelMusic, "wait 2.1");
+            run.Input("back", "toggle " + panelMusic, "back", "wait 2.1");
             Assert.Equal((0, true), (music.VolumeDb, Globals.Music));
 
             run.Input("toggle " + Run.Panel + "Sound");

@@ -116,9 +116,14 @@ namespace AsteroShoot.Tests
             var from = boss.Position;
             run.Input("wait 0.5");
             Assert.NotEqual(from, boss.Position);
-            run.Input("wait 2.6");
-            Assert.Single(run.All<Asteroid>(), a => a.GetParent() == run.Node<Node>("/root/Game"));
+            for (var i = 0; i < 200 && run.All<Asteroid>().Length == 0; i++)
+                run.Input("wait 0.016");
+            var attack = Assert.Single(run.All<Asteroid>(), a => a.GetParent() == run.Node<Node>("/root/Game"));
             Assert.Empty(run.All<Asteroid>("/root/Game/AsteroidSpawn"));
+            // Spat from the boss's mouth in the last frame.
+            var drift = attack.Position - boss.Position;
+            Assert.InRange(drift.x, -10, 10);
+            Assert.InRange(drift.y, 0, 60);
 
             run.Shoot(boss);
             Assert.Equal(20, run.Node<ProgressBar>(boss.GetPath() + "/Body/HealthBar").Value);

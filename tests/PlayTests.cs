@@ -116,6 +116,14 @@ namespace AsteroShoot.Tests
             Assert.Equal("1", run.Node<Label>(panel + "Panel/ScoreNumber").Text);
             Assert.True(run.Node<Label>(panel + "Panel/ScoreNumber").RectScale.x > 1);
 
+            // The pause button is hidden in the first round; the back button pauses, and Resume
+            // shows it.
+            Assert.False(run.Node<TextureButton>(panel + "Panel/MoneyScoreHolder/PauseButton").Visible);
+            run.Input("back");
+            Assert.True(tree.Paused);
+            run.Input("press " + panel + "PauseFull/PauseColor/CC/VBC/ResumeBtn");
+            Assert.False(tree.Paused);
+
             run.Input("press " + panel + "Panel/MoneyScoreHolder/PauseButton");
             var y = asteroid.Position.y;
             run.Input("wait 0.5");
@@ -123,12 +131,9 @@ namespace AsteroShoot.Tests
             Assert.True(run.Node<ColorRect>(panel + "PauseFull/PauseColor").Visible);
             Assert.Equal(y, asteroid.Position.y);
 
-            run.Input("press " + panel + "PauseFull/PauseColor/CC/VBC/ResumeBtn");
-            Assert.False(tree.Paused);
-            run.Input("back");
-            Assert.True(tree.Paused);
             run.Input("back");
             Assert.False(tree.Paused);
+            run.Input("back");
             Assert.False(Device.Input("press " + panel + "PauseFull/PauseColor/CC/VBC/QuitBtn"));
         }
     }

@@ -1,7 +1,7 @@
 // Stands in for the device the game runs on: its input comes as typed commands, one a line, and
 // node paths are from /root.
 //   wait SECONDS      runs that many seconds of frames
-//   press PATH        taps a button (nothing when it is disabled)
+//   press PATH        taps a button (nothing when it is disabled, or it or a parent is hidden)
 //   toggle PATH       taps a toggle button: it flips, then reports the press
 //   drag DX           drags a finger DX pixels sideways
 //   touch PATH PATH   makes two areas meet
@@ -22,8 +22,22 @@ namespace Godot
         /// </summary>
         public static bool Input(string command)
         {
-            var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var tree = SceneTree.Current;
+            try
+            {
+                Carry(command, tree);
+            }
+            catch (Exception e) when (e is IndexOutOfRangeException || e is FormatException)
+            {
+                GD.Error($"Command missing a word or number: {command}");
+            }
+
+            return !tree.QuitRequested;
+        }
+
+        private static void Carry(string command, SceneTree tree)
+        {
+            var words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             switch (words.FirstOrDefault())
             {
                 case "wait":
@@ -33,7 +47,7 @@ namespace Godot
                     break;
                 case "press":
                 case "toggle":
-                    if (!(Find<BaseButton>(words[1]) is { Disabled: false } button))
+                    if (!(Find<BaseButton>(words[1]) is { Disabled: false } button) || !Shown(button))
                         break;
                     if (words[0] == "toggle")
                         button.Pressed = !button.Pressed;
@@ -72,8 +86,6 @@ namespace Godot
                     GD.Error($"Unknown command: {command}");
                     break;
             }
-
-            return !tree.QuitRequested;
         }
 
         /// <summary>
@@ -88,11 +100,21 @@ namespace Godot
         }
 
         /// <summary>
-        /// An area meets nothing once its collision shape is disabled.
+        /// An area meets nothing once its collision shape is disabled or freed.
         /// </summary>
         private static bool Touchable(Area2D area)
         {
-            return area != null && !area.GetChildren().OfType<CollisionShape2D>().Any(s => s.Disabled);
+            return area != null && !area.ShapeFreed &&
+                   !area.GetChildren().OfType<CollisionShape2D>().Any(s => s.Disabled || SceneTree.Current.Freeing(s));
+        }
+
+        /// <summary>
+        /// A control can be tapped while neither it nor a canvas item above it, up to its canvas
+        /// layer, is hidden.
+        /// </summary>
+        private static bool Shown(Node node)
+        {
+            return node == null || node is CanvasLayer || (!(node is CanvasItem { Visible: false }) && Shown(node.GetParent()));
         }
 
         private static StringBuilder Describe(Node node, int depth, StringBuilder text)

@@ -151,7 +151,8 @@ namespace Godot
 
         /// <summary>
         /// Follows a path; with a type to create, a missing node below a scene instance is created
-        /// (plain nodes on the way, the type asked for at the end).
+        /// (on the way, a Node2D below a Node2D, so that positions carry through, else a plain node;
+        /// the type asked for at the end).
         /// </summary>
         internal Node Find(string path, Type create)
         {
@@ -171,7 +172,7 @@ namespace Godot
                 var next = names[i] == ".." ? node.Parent : node.Children.FirstOrDefault(c => c.Name == names[i]);
                 if (next == null && create != null && node.InScene)
                 {
-                    next = (Node) Activator.CreateInstance(i == names.Length - 1 ? create : typeof(Node));
+                    next = (Node) Activator.CreateInstance(i == names.Length - 1 ? create : node is Node2D ? typeof(Node2D) : typeof(Node));
                     next.Name = names[i];
                     next.ByLookup = true;
                     node.AddChild(next);

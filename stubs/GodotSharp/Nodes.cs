@@ -32,6 +32,7 @@ namespace Godot
 
     public class Area2D : Node2D
     {
+        internal bool ShapeFreed;
     }
 
     public class KinematicBody2D : Node2D
@@ -46,6 +47,13 @@ namespace Godot
     public class CollisionShape2D : Node2D
     {
         public bool Disabled { get; set; }
+
+        public override void _ExitTree()
+        {
+            // Its area keeps no shape to meet anything with.
+            if (GetParent() is Area2D area)
+                area.ShapeFreed = true;
+        }
     }
 
     public class Position2D : Node2D

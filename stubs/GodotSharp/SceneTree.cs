@@ -91,6 +91,11 @@ namespace Godot
             Deleted.Add(node);
         }
 
+        internal bool Freeing(Node node)
+        {
+            return Deleted.Contains(node);
+        }
+
         /// <summary>
         /// Runs game code; an exception it throws is printed and the game goes on, as in Godot.
         /// </summary>
