@@ -33,6 +33,7 @@ namespace AsteroShoot.Tests
             Assert.Empty(run.All<Player>());
             Assert.Single(run.All<ExplosionParticle>());
             Assert.Equal(1, Globals.PlayerHighScore);
+            Assert.Equal("1", run.Node<Label>(over + "/HighScoreNumberCenter/HighScore").Text);
             Assert.True(((AdMob) Ads.AdmobAds).BannerShown);
 
             run.Input("press " + over + "/ContinueCenter/ContinueContainer/Continue", "wait 0.5");
@@ -81,6 +82,7 @@ namespace AsteroShoot.Tests
 
             run.Input("press " + paused + "/RetryCenter/RetryContainer/Retry");
             Assert.False(tree.Paused);
+            Assert.Single(run.All<Tween>(paused + "/RetryCenter/RetryContainer/Retry"));
             run.Input("wait 0.5");
             Assert.Contains("rewarded video played", run.Output);
             Assert.Empty(run.All<GamePaused>());

@@ -128,8 +128,12 @@ namespace AsteroShoot.Tests
             run.Shoot(boss);
             Assert.Equal(20, run.Node<ProgressBar>(boss.GetPath() + "/Body/HealthBar").Value);
             run.Shoot(boss);
-            run.Input("wait 0.05");
+            // A second bullet in the same frame finds the boss already dying.
+            var second = Globals.BulletScene1.Instance();
+            run.Node<Node>("/root/Game").AddChild(second);
+            run.Input($"touch {second.GetPath()}/BulletArea {boss.GetPath()}", "wait 0.05");
             Assert.Empty(run.All<Boss1>());
+            Assert.Single(run.All<ExplosionParticle>());
             Assert.Equal(10, Globals.PlayerLevel);
             Assert.False(Globals.IsGamePlaying);
         }

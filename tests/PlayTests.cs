@@ -64,6 +64,21 @@ namespace AsteroShoot.Tests
         }
 
         [Fact]
+        public void TwoBulletsInOneFrameScoreAnAsteroidsLifeAndBlowItUpOnce()
+        {
+            using var run = new Run(Run.Saves(power: 4));
+            var asteroid = run.Play().Asteroid();
+            var volley = new[] { Globals.BulletScene1.Instance(), Globals.BulletScene1.Instance() };
+            foreach (var bullet in volley)
+                run.Node<Node>("/root/Game").AddChild(bullet);
+            run.Input(volley.Select(b => $"touch {b.GetPath()}/BulletArea {asteroid.GetPath()}").Append("wait 0.05").ToArray());
+
+            Assert.Equal(2, Globals.PlayerMainScore);
+            Assert.Single(run.All<ExplosionParticle>());
+            Assert.Single(run.All<Coin>());
+        }
+
+        [Fact]
         public void PickingACoinAddsItsValueWithSoundAndShowsIt()
         {
             using var run = new Run(Run.Saves(power: 2, coinsDrop: 3));

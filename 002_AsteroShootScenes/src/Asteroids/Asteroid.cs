@@ -96,6 +96,12 @@ namespace AsteroShoot.Scenes.Asteroids
 
         public void ReduceLife(int amount)
         {
+            // A hit after the life ran out, before the deferred explosion, takes nothing more.
+            if (AsteroidLife <= 0)
+            {
+                return;
+            }
+
             // Score credit is capped at the remaining life: power 4 on life 2 scores 2, though the
             // signal carries 4.
             Globals.PlayerMainScore += amount > AsteroidLife ? AsteroidLife : amount;

@@ -43,7 +43,9 @@ namespace AsteroShoot.Scenes.Bosses
             }
 
             // Deferred because this runs inside the area_entered callback, where freeing the node
-            // or adding nodes directly is not allowed.
+            // or adding nodes directly is not allowed. Disconnected so that a second bullet in the
+            // same frame cannot queue it again.
+            Disconnect("area_entered", this, nameof(OnHit));
             CallDeferred(nameof(Die));
         }
 

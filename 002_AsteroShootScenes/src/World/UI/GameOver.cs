@@ -83,6 +83,7 @@ namespace AsteroShoot.Scenes.World.UI
             // beaten.
             if (Globals.PlayerMainScore > Globals.PlayerHighScore)
                 Globals.PlayerHighScore = Globals.PlayerMainScore;
+            HighScore.Text = Globals.PlayerHighScore.ToString();
             AsteroShoot.Scenes.Singletons.Ads.LoadBanner();
 
         }
@@ -210,7 +211,7 @@ namespace AsteroShoot.Scenes.World.UI
             SqueezeAnimation.Squeeze(Close, 0.2f, "close");
             // Emitting a zero Coin change makes OnScoresChanged refresh the labels and buttons.
             GlobalSingleton.EmitSignal("ScoreChanged", ScoresTypes.Coin, 0);
-            if (HasNode("Hand"))
+            if (HasNode("DarkBackground/CenterContainer/UpgradePanel/Hand"))
                 GuideAnimation.Play("upgrade_guide_disappear");
         }
 

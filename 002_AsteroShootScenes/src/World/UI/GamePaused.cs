@@ -78,6 +78,7 @@ namespace AsteroShoot.Scenes.World.UI
             // The best score only rises. It takes the current score when that score is higher.
             if (Globals.PlayerMainScore > Globals.PlayerHighScore)
                 Globals.PlayerHighScore = Globals.PlayerMainScore;
+            HighScore.Text = Globals.PlayerHighScore.ToString();
             Ads.LoadBanner();
         }
 
@@ -201,7 +202,7 @@ namespace AsteroShoot.Scenes.World.UI
             SqueezeAnimation.Squeeze(Close, 0.2f, "close");
             // A zero Coin change triggers the refresh in OnScoresChanged.
             GlobalSingleton.EmitSignal("ScoreChanged", ScoresTypes.Coin, 0);
-            if (HasNode("Hand"))
+            if (HasNode("DarkBackground/CenterContainer/UpgradePanel/Hand"))
                 GuideAnimation.Play("upgrade_guide_disappear");
         }
 
@@ -272,7 +273,7 @@ namespace AsteroShoot.Scenes.World.UI
             // This lets a later end-of-round screen offer Continue again.
             Ads.IsRewardedRedeemed = false;
 
-            SqueezeAnimation.Squeeze(Continues, 0.2f, "continue");
+            SqueezeAnimation.Squeeze(Retry, 0.2f, "continue");
             // Unpausing the tree resumes the game underneath this screen.
             this.GetTree().Paused = false;
         }

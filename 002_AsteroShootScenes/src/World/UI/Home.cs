@@ -43,6 +43,7 @@ namespace AsteroShoot.Scenes.World.UI
             // The squeeze helpers are added as children so they are in the tree before any Squeeze
             // call runs on them.
             AddChild(SqueezeAnimation, false);
+            AddChild(SqueezeAnimation2, false);
 
             AddChild(LogoSqueeze, false);
             Buttons();
@@ -117,6 +118,7 @@ namespace AsteroShoot.Scenes.World.UI
         void RewardedSqueezeAnimation()
         {
             SqueezeAnimation3 = new SqueezeAnimation();
+            AddChild(SqueezeAnimation3, false);
 
             // This repeats every 1000 ms, squeezing the rewarded button to draw attention to it
             // until the node is freed.

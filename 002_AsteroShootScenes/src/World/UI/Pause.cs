@@ -66,10 +66,10 @@ namespace AsteroShoot.Scenes.World.UI
 			// reset in the handler.
 			Ads.AdmobAds.Connect("rewarded", this, nameof(OnRewardedCompleted));
 
-			// The high score is raised only after Labels has run, so the label shows the previous
-			// value until the next non-main score change.
+			// The high score is raised after Labels has run, so its label is set again here.
 			if (Globals.PlayerMainScore > Globals.PlayerHighScore)
 				Globals.PlayerHighScore = Globals.PlayerMainScore;
+			HighScore.Text = Globals.PlayerHighScore.ToString();
 
 			Ads.LoadBanner();
 		}
@@ -199,9 +199,8 @@ namespace AsteroShoot.Scenes.World.UI
 			// Emitting a coin change with value 0 forces listeners to refresh their labels.
 			GlobalSingleton.EmitSignal("ScoreChanged", ScoresTypes.Coin, 0);
 
-			// Checks this node's direct child named Hand, while the guide player sits under the
-			// upgrade panel.
-			if (HasNode("Hand"))
+			// The guide's hand sits under the upgrade panel.
+			if (HasNode("DarkBackground/CenterContainer/UpgradePanel/Hand"))
 				GuideAnimation.Play("upgrade_guide_disappear");
 		}
 
@@ -267,13 +266,13 @@ namespace AsteroShoot.Scenes.World.UI
 
 		private void OnRetryPressed()
 		{
-			if (ContinueClicked)
+			if (RetryClicked)
 				return;
 
-			ContinueClicked = true;
+			RetryClicked = true;
 
 			Sounds.PlayTapSound();
-			SqueezeAnimation.Squeeze(Continues, 0.2f, "continue");
+			SqueezeAnimation.Squeeze(Retry, 0.2f, "continue");
 			Globals.TripleGun = false;
 		}
 

@@ -185,6 +185,7 @@ namespace AsteroShoot.Scenes.World.UI
 
 		private void SetStartAnimation()
 		{
+			AddChild(LogoSqueeze, false);
 			TalreTra.Utils.GodotTimer timer = new TalreTra.Utils.GodotTimer(2000, this);
 			// After 2000 ms, squeezes the Paused label for 1 s.
 			timer.Elapsed += () => LogoSqueeze.Call("Squeeze", GetNode("PauseFull/PauseColor/CC/VBC/Paused"), 1f, "none");

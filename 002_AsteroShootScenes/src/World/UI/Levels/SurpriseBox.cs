@@ -43,6 +43,7 @@ namespace AsteroShoot.Scenes.World.UI.Levels
             this.Animation.Connect("animation_finished", this, nameof(OnAnimationFinished));
 
             var squeezeAnimation = new SqueezeAnimation();
+            this.AddChild(squeezeAnimation, false);
 
             // Squeezes the Open button on every tick and repeats until the timer is disposed on
             // exit.
