@@ -35,9 +35,9 @@ namespace AsteroShoot.Tests
             Console.SetOut(Out);
             Console.SetError(Err);
             var project = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(project, "002_AsteroShootScenes", "project.godot")))
+            while (!File.Exists(Path.Combine(project, "AsteroShootScenes", "project.godot")))
                 project = Path.GetDirectoryName(project);
-            Launcher.Open(Path.Combine(project, "002_AsteroShootScenes"), UserDir);
+            Launcher.Open(Path.Combine(project, "AsteroShootScenes"), UserDir);
             // Every run starts from the game's first static values, as a new process does.
             FirstValues ??= typeof(Globals).Assembly.GetTypes().Concat(typeof(GodotTimer).Assembly.GetTypes())
                 .Where(t => !t.IsGenericTypeDefinition)
