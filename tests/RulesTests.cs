@@ -131,9 +131,9 @@ namespace AsteroShoot.Tests
             Assert.Equal((1640, 4), (Globals.PowerLevelPrice, Globals.BulletPower));
             Globals.UpgradeSkill(SkillsTypes.Speed);
             Assert.Equal(180, Globals.SpeedLevelPrice);
-            Assert.Equal(.56, Globals.BulletTimeMillisecond, 3);
+            Assert.Equal(.56, Globals.BulletTimeSeconds, 3);
             Globals.UpgradeSkill(SkillsTypes.Speed);
-            Assert.Equal(.56, Globals.BulletTimeMillisecond, 3);
+            Assert.Equal(.56, Globals.BulletTimeSeconds, 3);
             Globals.UpgradeSkill(SkillsTypes.CoinsDrop);
             Assert.Equal((92, 14), (Globals.CoinsDropLevelPrice, Globals.CoinMaxValue));
             Assert.Equal(10000 - 410 - 820 - 1230 - 90 - 180 - 46, Globals.PlayerCoinsScore);

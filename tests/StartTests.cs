@@ -25,7 +25,7 @@ namespace AsteroShoot.Tests
 
             run.Input("wait 2.1");
             Assert.Equal((999, 2, 2, 14), (Globals.PlayerCoinsScore, Globals.PlayerLevel, Globals.BulletPower, Globals.CoinMaxValue));
-            Assert.Equal(.52, Globals.BulletTimeMillisecond, 3);
+            Assert.Equal(.52, Globals.BulletTimeSeconds, 3);
             Assert.Equal(0, music.VolumeDb);
         }
 

@@ -27,7 +27,7 @@ namespace AsteroShoot.Scenes.Asteroids
         private void SetTimer()
         {
             SpawnTimer = GetNode<Timer>("Timer");
-            SpawnTimer.WaitTime = Globals.AsteroidSpawnTimeMillisecond;
+            SpawnTimer.WaitTime = Globals.AsteroidSpawnTimeSeconds;
             SpawnTimer.Start();
             SpawnTimer.Connect("timeout", this, nameof(OnSpawnTime));
         }

@@ -24,7 +24,7 @@ namespace AsteroShoot.Scenes.Player
             GetNode<Area2D>("ShipArea");
 
             ShootTimer = GetNode<Timer>("ShootTimer");
-            ShootTimer.WaitTime = Globals.BulletTimeMillisecond;
+            ShootTimer.WaitTime = Globals.BulletTimeSeconds;
             ShootTimer.Connect("timeout", this, nameof(OnShootTimer));
             ShootTimer.Start();
         }
@@ -38,7 +38,7 @@ namespace AsteroShoot.Scenes.Player
         private void OnShootTimer()
         {
             // Re-read on every shot, so a Speed upgrade applies to the next one.
-            ShootTimer.WaitTime = Globals.BulletTimeMillisecond;
+            ShootTimer.WaitTime = Globals.BulletTimeSeconds;
             if (!Globals.IsGamePlaying) return;
 
             foreach (var direction in Globals.TripleGun ? TripleGun : SingleGun)

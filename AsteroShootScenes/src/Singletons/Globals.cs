@@ -55,11 +55,11 @@ namespace AsteroShoot.Scenes.Singletons
         /// <summary>
         /// In seconds, as Godot timers use them. ApplySkills overwrites it from SpeedLevel.
         /// </summary>
-        public static float BulletTimeMillisecond = .3f;
+        public static float BulletTimeSeconds = .3f;
         /// <summary>
         /// Read as a Timer WaitTime, so this is 1.3 seconds between spawns.
         /// </summary>
-        public const float AsteroidSpawnTimeMillisecond = 1.3f;
+        public const float AsteroidSpawnTimeSeconds = 1.3f;
         public static int PlayerLevel;
         public static int PlayerHighScore;
         public static string PlayerName;
@@ -292,7 +292,7 @@ namespace AsteroShoot.Scenes.Singletons
             }
 
             // Same pairing for speed: levels 2 and 3 both give .6 - .04 = .56 seconds.
-            BulletTimeMillisecond = SpeedLevel % 2 == 0 ? .6f - (SpeedLevel * .02f) : .6f - ((SpeedLevel - 1) * .02f);
+            BulletTimeSeconds = SpeedLevel % 2 == 0 ? .6f - (SpeedLevel * .02f) : .6f - ((SpeedLevel - 1) * .02f);
             // Level 1 gives 12, each further level adds 2.
             CoinMaxValue = 10 + (CoinsDropLevel * 2);
         }
