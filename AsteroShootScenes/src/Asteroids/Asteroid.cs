@@ -204,12 +204,12 @@ namespace AsteroShoot.Scenes.Asteroids
 
             // Drifts 50 to 99 px down over one second, then explodes after a further 0.5 to 1.5
             // seconds.
-            var randomTween = new Random().Next(50, 100);
+            var randomDrift = new Random().Next(50, 100);
             Tween.InterpolateProperty(
                 this,
                 "position:y",
                 Position.y,
-                Position.y + randomTween,
+                Position.y + randomDrift,
                 1.0f,
                 Tween.TransitionType.Quad,
                 Tween.EaseType.Out);

@@ -59,10 +59,10 @@ namespace AsteroShoot.Scenes.Bosses
             asteroid.Position = AttackPosition.GlobalPosition;
             // Added to the current scene rather than the boss, so the asteroid outlives the boss
             // and moves independently; deferred to avoid changing the tree mid-callback.
-            CallDeferred(nameof(DeferredCall), GetTree().CurrentScene, asteroid);
+            CallDeferred(nameof(AddChildDeferred), GetTree().CurrentScene, asteroid);
         }
 
-        private void DeferredCall(Node parent, Node child)
+        private void AddChildDeferred(Node parent, Node child)
         {
             parent.AddChild(child);
         }

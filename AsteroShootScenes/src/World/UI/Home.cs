@@ -16,8 +16,8 @@ namespace AsteroShoot.Scenes.World.UI
         Label BonusCoinLabel, LevelEarningsLabel, BonusRewarded,
         ContinueLbl, PowerLevel, SpeedLevel, CoinsLevel, PowerPrice, SpeedPrice, CoinsPrice;
         readonly SqueezeAnimation SqueezeAnimation = new SqueezeAnimation();
-        readonly SqueezeAnimation SqueezeAnimation2 = new SqueezeAnimation();
-        SqueezeAnimation SqueezeAnimation3;
+        readonly SqueezeAnimation SettingsSqueeze = new SqueezeAnimation();
+        SqueezeAnimation RewardedSqueeze;
         readonly SqueezeAnimation SqueezeAnimation4 = new SqueezeAnimation();
         readonly SqueezeAnimation LogoSqueeze = new SqueezeAnimation();
         GodotTimer Timer;
@@ -43,7 +43,7 @@ namespace AsteroShoot.Scenes.World.UI
             // The squeeze helpers are added as children so they are in the tree before any Squeeze
             // call runs on them.
             AddChild(SqueezeAnimation, false);
-            AddChild(SqueezeAnimation2, false);
+            AddChild(SettingsSqueeze, false);
 
             AddChild(LogoSqueeze, false);
             Buttons();
@@ -117,8 +117,8 @@ namespace AsteroShoot.Scenes.World.UI
 
         void RewardedSqueezeAnimation()
         {
-            SqueezeAnimation3 = new SqueezeAnimation();
-            AddChild(SqueezeAnimation3, false);
+            RewardedSqueeze = new SqueezeAnimation();
+            AddChild(RewardedSqueeze, false);
 
             // This repeats every 1000 ms, squeezing the rewarded button to draw attention to it
             // until the node is freed.
@@ -130,7 +130,7 @@ namespace AsteroShoot.Scenes.World.UI
 
             Timer.Elapsed += () =>
             {
-                SqueezeAnimation3.Squeeze(RewardedOrContinue, 0.2f);
+                RewardedSqueeze.Squeeze(RewardedOrContinue, 0.2f);
             };
 
             Timer.Start();
@@ -329,7 +329,7 @@ namespace AsteroShoot.Scenes.World.UI
             {
                 Elapsed = () =>
                 {
-                    SqueezeAnimation2.Call("Squeeze", Settings, 0.6f, "none");
+                    SettingsSqueeze.Call("Squeeze", Settings, 0.6f, "none");
                 }
             }.Start();
 

@@ -78,8 +78,8 @@ namespace AsteroShoot.Scenes.World.Utils
                     
                     // The screen that owns the "Animation" player sits four levels above the
                     // target; Home's settings panel has none there, and is hidden by Home itself.
-                    var anime = Target.GetParent().GetParent().GetParent().GetParent().Get("Animation") as AnimationPlayer;
-                    anime?.Play("upgrade_panel_disappear");
+                    var animation = Target.GetParent().GetParent().GetParent().GetParent().Get("Animation") as AnimationPlayer;
+                    animation?.Play("upgrade_panel_disappear");
                     break;
                 case "retry":
                     Globals.SaveSettings();
