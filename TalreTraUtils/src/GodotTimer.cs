@@ -69,7 +69,7 @@ namespace TalreTra.Utils
         {
             // This setter runs before Init, so WaitTime is already set when the timer joins the
             // tree.
-            Interval = (float)interval;
+            Interval = interval;
             Init(target);
         }
 

@@ -85,17 +85,13 @@ namespace AsteroShoot.Scenes.Bosses
         private void ResetTimer()
         {
             // Pause between moves, 1.5 to 4.5 seconds.
-            var newInterval = Random.RandiRange(1500, 4500);
-            Timer.Interval = newInterval;
+            Timer.Interval = Random.RandiRange(1500, 4500);
             Timer.Start();
         }
 
         private void TweenMove()
         {
-            var positionFrom = Position;
-            var positionTo = RandomPosition();
-            
-            Tween.InterpolateProperty(this, "position", positionFrom, positionTo, 2f, Transition, Tween.EaseType.InOut);
+            Tween.InterpolateProperty(this, "position", Position, RandomPosition(), 2f, Transition, Tween.EaseType.InOut);
             // TweenMove repeats for every move, so connect only once.
             if (!Tween.IsConnected("tween_all_completed", this, nameof(OnTweenComplete)))
             {

@@ -2,7 +2,6 @@ using Godot;
 using AsteroShoot.Scenes.Asteroids;
 using AsteroShoot.Scenes.Singletons;
 using TalreTra.Utils;
-using Boss = AsteroShoot.Scenes.Bosses.Boss;
 
 namespace AsteroShoot.Scenes.Bosses
 {

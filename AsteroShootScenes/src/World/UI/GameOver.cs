@@ -84,7 +84,7 @@ namespace AsteroShoot.Scenes.World.UI
             if (Globals.PlayerMainScore > Globals.PlayerHighScore)
                 Globals.PlayerHighScore = Globals.PlayerMainScore;
             HighScore.Text = Globals.PlayerHighScore.ToString();
-            AsteroShoot.Scenes.Singletons.Ads.LoadBanner();
+            Ads.LoadBanner();
 
         }
 
@@ -282,7 +282,7 @@ namespace AsteroShoot.Scenes.World.UI
             Game.ResetRoundValues();
 
             // This lets the next round offer Continue again.
-            AsteroShoot.Scenes.Singletons.Ads.IsRewardedRedeemed = false;
+            Ads.IsRewardedRedeemed = false;
 
             SqueezeAnimation.Squeeze(Retry, 0.2f, "retry");
 

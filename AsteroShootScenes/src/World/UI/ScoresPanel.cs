@@ -125,8 +125,7 @@ namespace AsteroShoot.Scenes.World.UI
 				return;
 			
 			// Grows the score to double size in 0.1 s, then OnTweenComplete shrinks it back to 1.
-			Vector2 scale = new Vector2(2.0f, 2.0f);
-			Tween.InterpolateProperty(PlayerScore, "rect_scale", PlayerScore.RectScale, scale, 0.1f, Tween.TransitionType.Back, Tween.EaseType.In, 0);
+			Tween.InterpolateProperty(PlayerScore, "rect_scale", PlayerScore.RectScale, new Vector2(2.0f, 2.0f), 0.1f, Tween.TransitionType.Back, Tween.EaseType.In, 0);
 			Tween.Connect("tween_all_completed", this, nameof(OnTweenComplete));
 			Tween.Start();
 		}

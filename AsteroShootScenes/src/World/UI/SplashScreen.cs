@@ -30,8 +30,7 @@ namespace AsteroShoot.Scenes.World.UI
 				case "logos_appear":
 					// The consent dialog appears only after the logos finish; its ConsentResult
 					// signal starts the fade-out.
-					Node node = Globals.GdprConsent.Instance();
-					AddChild(node);
+					AddChild(Globals.GdprConsent.Instance());
 					break;
 				case "logos_disappear":
 					// Input unlocks only after the fade-out, whatever the consent answer was.

@@ -7,7 +7,7 @@ namespace AsteroShoot.Scenes.World.UI.Levels
 {
     public class LevelsStatusBar : CanvasLayer
     {
-        private readonly Godot.Color GreenColor = new Godot.Color(0.55f, 0.78f, 0.25f, 1);
+        private readonly Color GreenColor = new Color(0.55f, 0.78f, 0.25f, 1);
         private readonly Texture GreenStatus = (Texture) GD.Load("res://Assets/World/Levels/current_level.png");
 
         private AnimationPlayer Animation;
