@@ -26,7 +26,7 @@ namespace AsteroShoot.Scenes.Singletons
 
         public override void _Ready()
         {
-            this.AdsBetweenTimer = new GodotTimer(20000, this);
+            this.AdsBetweenTimer = new GodotTimer(GameSettings.AdsTimeCap * 1000, this);
             this.GetNode("/root/Globals").Connect("ConsentResult", this, nameof(this.OnConsent));
             UnityApi = (Node) GameSettings.UnityClassAPI.New();
             UnityApi.Connect("rewarded", this, nameof(this.OnReward));
